@@ -27,7 +27,7 @@ namespace ProperSaveMultiSave
         /// <summary>
         /// A copy of this info with another run id and favorite mark.
         /// </summary>
-        public SaveInfo CopyAs(string runId, bool favorite)
+        public SaveInfo CopyAs(string runId, bool favorite = false)
         {
             var info = Copy();
             info.RunId = runId;
