@@ -27,7 +27,7 @@ namespace Example
     internal static class Program
     {
         private const string HELP = "join NAME | split | mode NAME | run [DIFFICULTY] | stage | gameover | lobby | show | click TEXT | hover TEXT | "
-            + "drag TEXT onto TEXT | type TEXT | pause | gamepad | mouse | press ACTION | tooltip | load | options | set NAME VALUE | owner yes|no | quit";
+            + "drag TEXT onto TEXT | type TEXT | write TEXT | pause | gamepad | mouse | press ACTION | tooltip | load | options | set NAME VALUE | owner yes|no | quit";
 
         private const string RISK_OF_OPTIONS_GUID = "com.rune580.riskofoptions";
 
@@ -102,24 +102,34 @@ namespace Example
                     break;
                 case "split":
                     NetworkUser local = NetworkUser.readOnlyInstancesList[0];
-                    AddUser(local.userName, local.id.value, 1);
+                    AddUser(local.userName, local.id.value, (byte)NetworkUser.readOnlyInstancesList.Count(user => user.id.value == local.id.value));
                     break;
                 case "mode":
-                    gameMode = (GameModeIndex)Array.FindIndex(GAME_MODES, mode => mode.Equals(rest, StringComparison.OrdinalIgnoreCase));
-                    if (PreGameController.instance)
+                    int mode = Array.FindIndex(GAME_MODES, name => name.Equals(rest, StringComparison.OrdinalIgnoreCase));
+                    if (Needs(mode >= 0, "The game modes are " + string.Join(", ", GAME_MODES)) && Needs(PreGameController.instance, "Go to the lobby first"))
                     {
+                        gameMode = (GameModeIndex)mode;
                         PreGameController.instance.gameModeIndex = gameMode;
                     }
                     break;
                 case "run":
-                    StartRun(rest);
+                    if (Needs(PreGameController.instance, "Go to the lobby first"))
+                    {
+                        StartRun(rest);
+                    }
                     break;
                 case "stage":
-                    Stage();
+                    if (Needs(Run.instance && !gameOver, "No run is going on"))
+                    {
+                        Stage();
+                    }
                     break;
                 case "gameover":
-                    gameOver = true;
-                    Run.instance.BeginGameOver(ScriptableObject.CreateInstance<GameEndingDef>());
+                    if (Needs(Run.instance && !gameOver, "No run is going on"))
+                    {
+                        gameOver = true;
+                        Run.instance.BeginGameOver(ScriptableObject.CreateInstance<GameEndingDef>());
+                    }
                     break;
                 case "lobby":
                     ShowLobby();
@@ -138,13 +148,16 @@ namespace Example
                     Drag(rest.Substring(0, onto), rest.Substring(onto + 6));
                     break;
                 case "type":
+                case "write":
                     TMP_InputField field = Everything().Select(o => o.GetComponent<TMP_InputField>()).FirstOrDefault(f => f && f.isFocused);
-                    if (!field)
+                    if (Needs(field, "No input field is focused"))
                     {
-                        Console.WriteLine("No input field is focused");
-                        return;
+                        field.Type(rest);
+                        if (words[0] == "type")
+                        {
+                            field.Submit();
+                        }
                     }
-                    field.Type(rest);
                     break;
                 case "pause":
                     PauseManager.CCTogglePause(new ConCommandArgs { userArgs = new List<string>() });
@@ -159,20 +172,33 @@ namespace Example
                     eventSystem.player.pressed.Add(action);
                     break;
                 case "tooltip":
-                    TooltipProvider tooltip = Everything().Select(o => o.GetComponent<TooltipProvider>()).First(t => t);
+                    TooltipProvider tooltip = lobby.GetComponentInChildren<TooltipProvider>(true);
                     Console.WriteLine(tooltip.titleText);
                     Console.WriteLine(tooltip.bodyText);
                     break;
                 case "load":
-                    Everything().First(o => o.name == "[ProperSave] Load").GetComponent<HGButton>().OnPointerClick(new PointerEventData());
+                    if (Needs(PreGameController.instance, "Go to the lobby first"))
+                    {
+                        lobby.GetComponentsInChildren<HGButton>(true).First(o => o.name == "[ProperSave] Load").OnPointerClick(new PointerEventData());
+                    }
                     break;
                 case "options":
                     Options();
                     break;
                 case "set":
-                    BaseOption option = ModSettingsManager.Options.First(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
-                    option.SetValue(words[2]);
-                    Console.WriteLine($"{option.Name}: {option.Entry.BoxedValue}");
+                    BaseOption option = ModSettingsManager.Options.FirstOrDefault(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
+                    if (Needs(option != null, "The settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => o.Name))))
+                    {
+                        try
+                        {
+                            option.SetValue(words[2]);
+                        }
+                        catch (FormatException)
+                        {
+                            Console.WriteLine($"{words[2]} is not a value of {option.Name} ({option.Range})");
+                        }
+                        Console.WriteLine($"{option.Name}: {option.Entry.BoxedValue}");
+                    }
                     break;
                 case "owner":
                     PlatformSystems.lobbyManager.isInLobby = true;
@@ -183,6 +209,16 @@ namespace Example
                     break;
             }
             UpdateLobbyTitle();
+        }
+
+        // Says what is wrong with a command when it can't be done.
+        private static bool Needs(bool condition, string message)
+        {
+            if (!condition)
+            {
+                Console.WriteLine(message);
+            }
+            return condition;
         }
 
         // The game's content: scenes, survivors, items (one hidden), equipment, artifacts and difficulties, with
@@ -325,8 +361,12 @@ namespace Example
         {
             if (difficulty.Length > 0)
             {
-                PreGameController.instance.selectedDifficulty = (DifficultyIndex)DifficultyCatalog.difficultyDefs
-                    .FindIndex(def => Language.GetString(def.nameToken).Equals(difficulty, StringComparison.OrdinalIgnoreCase));
+                int index = DifficultyCatalog.difficultyDefs.FindIndex(def => Language.GetString(def.nameToken).Equals(difficulty, StringComparison.OrdinalIgnoreCase));
+                if (!Needs(index >= 0, "The difficulties are " + string.Join(", ", DifficultyCatalog.difficultyDefs.Select(def => Language.GetString(def.nameToken)))))
+                {
+                    return;
+                }
+                PreGameController.instance.selectedDifficulty = (DifficultyIndex)index;
             }
             PreGameController.instance.StartRun();
             Console.WriteLine($"The run starts on {Language.GetString(SceneCatalog.mostRecentSceneDef.nameToken)}");
@@ -421,7 +461,11 @@ namespace Example
             if (own == null && children.Count > 0 && children.All(child => child.childCount == 0))
             {
                 // A row of icons and their counts.
-                Console.WriteLine(string.Join(" ", children.Select(child => Content(child.gameObject)).Where(c => c != null)));
+                string row = string.Join(" ", children.Select(child => Content(child.gameObject)).Where(c => c != null));
+                if (row.Length > 0)
+                {
+                    Console.WriteLine(row);
+                }
                 return;
             }
             if (own != null)

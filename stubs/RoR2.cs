@@ -613,12 +613,12 @@ namespace RoR2.UI
         public InputSource currentInputSource;
         public Player player = new Player();
 
-        // With a gamepad the submit button clicks the selected button.
+        // With a gamepad the submit button clicks the selected button, or starts typing in an input field.
         private void Update()
         {
             if (currentInputSource == InputSource.Gamepad && player.GetButtonDown(SUBMIT_ACTION))
             {
-                currentSelectedGameObject?.GetComponent<MPButton>()?.Submit();
+                currentSelectedGameObject?.GetComponent<IPointerClickHandler>()?.OnPointerClick(new PointerEventData());
             }
         }
     }
@@ -670,8 +670,6 @@ namespace RoR2.UI
                 base.OnPointerClick(eventData);
             }
         }
-
-        internal void Submit() => OnPointerClick(new PointerEventData());
 
         public override void OnSelect() => onSelect?.Invoke();
     }

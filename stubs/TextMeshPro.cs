@@ -120,16 +120,23 @@ namespace TMPro
             }
         }
 
-        // Keys typed while focused, then Enter, which submits and leaves the field.
+        // Keys typed while focused.
         public void Type(string typed)
         {
-            if (!isFocused)
+            if (isFocused)
             {
-                return;
+                text = current + typed;
             }
-            text = current + typed;
-            onSubmit.Invoke(current);
-            DeactivateInputField();
+        }
+
+        // Enter while focused: submits and leaves the field.
+        public void Submit()
+        {
+            if (isFocused)
+            {
+                onSubmit.Invoke(current);
+                DeactivateInputField();
+            }
         }
     }
 }
