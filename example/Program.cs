@@ -458,9 +458,9 @@ namespace Example
             }
             List<Transform> children = t.Cast<Transform>().Where(child => child.gameObject.activeInHierarchy).ToList();
             string own = Content(o);
-            if (own == null && children.Count > 0 && children.All(child => child.childCount == 0))
+            if (own == null && children.All(child => child.childCount == 0 && child is RectTransform rect && rect.anchoredPosition.y == ((RectTransform)children[0]).anchoredPosition.y))
             {
-                // A row of icons and their counts.
+                // Parts side by side, such as icons and their counts.
                 string row = string.Join(" ", children.Select(child => Content(child.gameObject)).Where(c => c != null));
                 if (row.Length > 0)
                 {
