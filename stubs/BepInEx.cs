@@ -47,7 +47,6 @@ namespace BepInEx
     {
         public BepInPlugin Metadata { get; set; }
         public string Location { get; set; }
-        public BaseUnityPlugin Instance { get; set; }
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
@@ -59,7 +58,6 @@ namespace BepInEx
             {
                 info = Chainloader.PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
             }
-            info.Instance = this;
             Info = info;
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile();
@@ -84,12 +82,10 @@ namespace BepInEx.Configuration
 {
     public class ConfigDefinition
     {
-        public string Section { get; }
         public string Key { get; }
 
         public ConfigDefinition(string section, string key)
         {
-            Section = section;
             Key = key;
         }
     }

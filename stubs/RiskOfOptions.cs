@@ -69,39 +69,38 @@ namespace RiskOfOptions.Options
         public override string Range => "on/off";
     }
 
-    public class IntFieldOption : BaseOption
+    // An option of a whole number between two bounds.
+    public abstract class IntOption : BaseOption
     {
         private readonly ConfigEntry<int> entry;
-        private readonly IntFieldConfig config;
+        private readonly int min;
+        private readonly int max;
 
-        public IntFieldOption(ConfigEntry<int> configEntry, IntFieldConfig config)
+        protected IntOption(ConfigEntry<int> configEntry, int min, int max)
         {
             entry = configEntry;
-            this.config = config;
+            this.min = min;
+            this.max = max;
         }
 
         public override ConfigEntryBase Entry => entry;
 
-        public override void SetValue(string value) => entry.Value = Math.Max(config.Min, Math.Min(config.Max, int.Parse(value)));
+        public override void SetValue(string value) => entry.Value = Math.Max(min, Math.Min(max, int.Parse(value)));
 
-        public override string Range => $"{config.Min}..{config.Max}";
+        public override string Range => $"{min}..{max}";
     }
 
-    public class IntSliderOption : BaseOption
+    public class IntFieldOption : IntOption
     {
-        private readonly ConfigEntry<int> entry;
-        private readonly IntSliderConfig config;
-
-        public IntSliderOption(ConfigEntry<int> configEntry, IntSliderConfig config)
+        public IntFieldOption(ConfigEntry<int> configEntry, IntFieldConfig config) : base(configEntry, config.Min, config.Max)
         {
-            entry = configEntry;
-            this.config = config;
         }
+    }
 
-        public override ConfigEntryBase Entry => entry;
-
-        public override void SetValue(string value) => entry.Value = Math.Max(config.min, Math.Min(config.max, int.Parse(value)));
-
-        public override string Range => $"{config.min}..{config.max}";
+    public class IntSliderOption : IntOption
+    {
+        public IntSliderOption(ConfigEntry<int> configEntry, IntSliderConfig config) : base(configEntry, config.min, config.max)
+        {
+        }
     }
 }

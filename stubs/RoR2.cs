@@ -548,8 +548,6 @@ namespace RoR2.Stats
         public readonly ulong[] fields = new ulong[StatDef.allStatDefs.Count];
 
         public void PushStatValue(StatDef def, ulong value) => fields[def.index] += value;
-
-        public ulong GetStatValueULong(StatDef def) => fields[def.index];
     }
 
     public class PlayerStatsComponent : MonoBehaviour
