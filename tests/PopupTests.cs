@@ -76,8 +76,8 @@ namespace Tests
         public void FoldersAreMadeRenamedAndDeletedAndSavesMovedInAndOut()
         {
             using Example example = new Example();
-            string output = example.Run(Commands("click Saves", "click Folder", "click Name of a new folder", "type Keepers", "click Close",
-                "drag Rallypoint onto Keepers", "drag Abandoned onto Favorites", "show",
+            string output = example.Run(Commands("click Saves", "click Folder", "click Name of a new folder", "type Keepers", "click Name of a new folder",
+                "type KEEPERS", "click Close", "drag Rallypoint onto Keepers", "drag Abandoned onto Favorites", "show",
                 "click Folder", "click Keepers", "click Name of a new folder", "write Best", "click Rename", "show",
                 "gamepad", "click Close", "click Abandoned", "click Folder", "hover Best", "click Move here", "show",
                 "click Folder", "click Take out", "mouse", "click Folder", "click Best", "click Delete", "show", "click Really delete?", "show"));
@@ -85,6 +85,7 @@ namespace Tests
             string[] shows = output.Split("> show").Skip(1).ToArray();
             Assert.Contains("[▼  ★ Favorites   1]\n[★ Abandoned Aqueduct   Stage 2", shows[0]);
             Assert.Contains("[▼  Keepers   1]\n[Rallypoint Delta", shows[0]);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(shows[0], "Keepers   "));
             Assert.Contains("Renamed Keepers to Best", shows[1]);
             Assert.Contains("[▼  Best   1]\n[Rallypoint Delta", shows[1]);
             Assert.Contains("[▼  Best   2]", shows[2]);

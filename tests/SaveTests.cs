@@ -48,10 +48,12 @@ namespace Tests
         public void PastMaxSavesTheOldestGoButNotTheCurrentOneOrAFavorite()
         {
             using Example example = new Example();
-            string output = example.Run("set \"Max saves\" 2", "run", "stage", "lobby", "click Saves", "click Abandoned", "click Favorite", "click Close",
-                "run", "stage", "stage", "lobby", "run", "stage", "stage", "stage", "lobby", "click Saves", "show");
+            string output = example.Run("set \"Max saves\" 1", "run", "stage", "lobby", "click Saves", "click Favorite", "click Close",
+                "run", "stage", "stage", "lobby", "click Saves", "show", "click Close", "run", "stage", "stage", "stage", "lobby", "click Saves", "show");
 
-            Assert.Equal(new[] { "Stage 4", "Stage 2" }, Stages(Example.LastShow(output).Split("Saves   ")[1]).Distinct());
+            string[] shows = output.Split("> show").Skip(1).ToArray();
+            Assert.Equal(new[] { "Stage 3", "Stage 2" }, Stages(shows[0].Split("Saves   ")[1]));
+            Assert.Equal(new[] { "Stage 4", "Stage 2" }, Stages(shows[1].Split("Saves   ")[1]));
             Assert.Equal(2, Directory.GetFiles(example.Saves, "*.bin").Length);
         }
 
