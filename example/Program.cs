@@ -27,7 +27,7 @@ namespace Example
     internal static class Program
     {
         private const string HELP = "join NAME | split | mode NAME | run [DIFFICULTY] | stage | gameover | lobby | show | click TEXT | hover TEXT | "
-            + "drag TEXT onto TEXT | type TEXT | write TEXT | pause | gamepad | mouse | press ACTION | tooltip | load | options | set NAME VALUE | owner yes|no | quit";
+            + "drag TEXT onto TEXT | type TEXT | write TEXT | pause | gamepad | mouse | press ACTION | tooltip | load | options | set \"SETTING\" VALUE | owner yes|no | quit";
 
         private const string RISK_OF_OPTIONS_GUID = "com.rune580.riskofoptions";
 
@@ -145,7 +145,10 @@ namespace Example
                     break;
                 case "drag":
                     int onto = rest.LastIndexOf(" onto ", StringComparison.Ordinal);
-                    Drag(rest.Substring(0, onto), rest.Substring(onto + 6));
+                    if (Needs(onto > 0, "drag TEXT onto TEXT"))
+                    {
+                        Drag(rest.Substring(0, onto), rest.Substring(onto + 6));
+                    }
                     break;
                 case "type":
                 case "write":
@@ -160,7 +163,7 @@ namespace Example
                     }
                     break;
                 case "pause":
-                    PauseManager.CCTogglePause(new ConCommandArgs { userArgs = new List<string>() });
+                    PauseManager.CCTogglePause(new ConCommandArgs());
                     break;
                 case "gamepad":
                 case "mouse":
@@ -172,9 +175,12 @@ namespace Example
                     eventSystem.player.pressed.Add(action);
                     break;
                 case "tooltip":
-                    TooltipProvider tooltip = lobby.GetComponentInChildren<TooltipProvider>(true);
-                    Console.WriteLine(tooltip.titleText);
-                    Console.WriteLine(tooltip.bodyText);
+                    if (Needs(PreGameController.instance, "Go to the lobby first"))
+                    {
+                        TooltipProvider tooltip = lobby.GetComponentInChildren<TooltipProvider>(true);
+                        Console.WriteLine(tooltip.titleText);
+                        Console.WriteLine(tooltip.bodyText);
+                    }
                     break;
                 case "load":
                     if (Needs(PreGameController.instance, "Go to the lobby first"))
@@ -187,13 +193,13 @@ namespace Example
                     break;
                 case "set":
                     BaseOption option = ModSettingsManager.Options.FirstOrDefault(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
-                    if (Needs(option != null, "The settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => o.Name))))
+                    if (Needs(option != null && words.Count > 2, "set \"SETTING\" VALUE, the settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => $"\"{o.Name}\""))))
                     {
                         try
                         {
                             option.SetValue(words[2]);
                         }
-                        catch (FormatException)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             Console.WriteLine($"{words[2]} is not a value of {option.Name} ({option.Range})");
                         }
@@ -322,6 +328,10 @@ namespace Example
             if (Run.instance)
             {
                 Object.Destroy(Run.instance.gameObject);
+            }
+            if (lobby)
+            {
+                Object.Destroy(lobby);
             }
             gameOver = false;
             lobby = new GameObject("Lobby");

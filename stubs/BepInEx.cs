@@ -33,13 +33,9 @@ namespace BepInEx
             SoftDependency = 2
         }
 
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-
+        // The loader orders plugins by these; the host loads them in order.
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
     }
 
@@ -92,12 +88,10 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
-        public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
 
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description;
             AcceptableValues = acceptableValues;
         }
     }
@@ -132,8 +126,7 @@ namespace BepInEx.Configuration
     {
         public ConfigDefinition Definition { get; protected set; }
         public ConfigDescription Description { get; protected set; }
-        public object DefaultValue { get; protected set; }
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -144,7 +137,6 @@ namespace BepInEx.Configuration
         {
             Definition = definition;
             Description = description ?? new ConfigDescription("");
-            DefaultValue = defaultValue;
             Value = defaultValue;
         }
 
@@ -155,11 +147,7 @@ namespace BepInEx.Configuration
             set => this.value = Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
         }
 
-        public override object BoxedValue
-        {
-            get => Value;
-            set => Value = (T)Convert.ChangeType(value, typeof(T));
-        }
+        public override object BoxedValue => Value;
     }
 
     public class ConfigFile

@@ -9,17 +9,15 @@ using System.Reflection;
 
 namespace MonoMod.RuntimeDetour
 {
-    public class Hook : IDisposable
+    public class Hook
     {
         private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new Dictionary<MethodBase, List<Delegate>>();
 
-        private readonly MethodBase from;
-        private readonly Delegate to;
+        // Each method as it last ran with its hooks, made again only when a hook is added.
+        private static readonly Dictionary<MethodBase, (int count, Delegate chain)> chains = new Dictionary<MethodBase, (int, Delegate)>();
 
         public Hook(MethodBase from, Delegate to)
         {
-            this.from = from;
-            this.to = to;
             if (!hooks.TryGetValue(from, out List<Delegate> list))
             {
                 list = hooks[from] = new List<Delegate>();
@@ -27,19 +25,20 @@ namespace MonoMod.RuntimeDetour
             list.Add(to);
         }
 
-        public void Dispose() => hooks[from].Remove(to);
-
         // The method as it runs with its hooks: the last one put is called first.
         public static T Chain<T>(MethodBase method, T body) where T : Delegate
         {
-            Delegate orig = body;
-            if (hooks.TryGetValue(method, out List<Delegate> list))
+            hooks.TryGetValue(method, out List<Delegate> list);
+            if (chains.TryGetValue(method, out (int count, Delegate chain) made) && made.count == (list?.Count ?? 0))
             {
-                foreach (Delegate hook in list)
-                {
-                    orig = Wrap(hook, (T)orig);
-                }
+                return (T)made.chain;
             }
+            Delegate orig = body;
+            foreach (Delegate hook in list ?? new List<Delegate>())
+            {
+                orig = Wrap(hook, (T)orig);
+            }
+            chains[method] = (list?.Count ?? 0, orig);
             return (T)orig;
         }
 

@@ -58,7 +58,6 @@ namespace RoR2
 
     public class ItemDef : ScriptableObject
     {
-        public ItemIndex itemIndex;
         public string nameToken;
         public bool hidden;
         public Sprite pickupIconSprite;
@@ -67,7 +66,6 @@ namespace RoR2
 
     public class EquipmentDef : ScriptableObject
     {
-        public EquipmentIndex equipmentIndex;
         public string nameToken;
         public Sprite pickupIconSprite;
         public AssetReferenceT<Sprite> pickupIconSpriteReference;
@@ -75,7 +73,6 @@ namespace RoR2
 
     public class ArtifactDef : ScriptableObject
     {
-        public ArtifactIndex artifactIndex;
         public string nameToken;
         public Sprite smallIconSelectedSprite;
         public AssetReferenceT<Sprite> smallIconSelectedReference;
@@ -111,7 +108,7 @@ namespace RoR2
     {
         public static readonly List<ItemDef> allItemDefs = new List<ItemDef>();
 
-        public static ItemIndex Register(ItemDef def) => def.itemIndex = (ItemIndex)Catalog.Add(allItemDefs, def);
+        public static ItemIndex Register(ItemDef def) => (ItemIndex)Catalog.Add(allItemDefs, def);
 
         public static ItemDef GetItemDef(ItemIndex index) => Catalog.Get(allItemDefs, (int)index);
     }
@@ -120,7 +117,7 @@ namespace RoR2
     {
         public static readonly List<EquipmentDef> equipmentDefs = new List<EquipmentDef>();
 
-        public static EquipmentIndex Register(EquipmentDef def) => def.equipmentIndex = (EquipmentIndex)Catalog.Add(equipmentDefs, def);
+        public static EquipmentIndex Register(EquipmentDef def) => (EquipmentIndex)Catalog.Add(equipmentDefs, def);
 
         public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => Catalog.Get(equipmentDefs, (int)index);
     }
@@ -129,7 +126,7 @@ namespace RoR2
     {
         public static readonly List<ArtifactDef> artifactDefs = new List<ArtifactDef>();
 
-        public static ArtifactIndex Register(ArtifactDef def) => def.artifactIndex = (ArtifactIndex)Catalog.Add(artifactDefs, def);
+        public static ArtifactIndex Register(ArtifactDef def) => (ArtifactIndex)Catalog.Add(artifactDefs, def);
 
         public static ArtifactDef GetArtifactDef(ArtifactIndex index) => Catalog.Get(artifactDefs, (int)index);
     }
@@ -411,7 +408,7 @@ namespace RoR2
                 master.AddComponent<PlayerStatsComponent>();
                 master.AddComponent<PlayerCharacterMasterController>().networkUser = user;
             }
-            nextStageScene = nextStageScene ?? SceneCatalog.allSceneDefs.FirstOrDefault();
+            nextStageScene = SceneCatalog.allSceneDefs.FirstOrDefault();
             onRunStartGlobal?.Invoke(this);
         }
 
@@ -429,7 +426,7 @@ namespace RoR2
             GameObject stage = new GameObject(scene.baseSceneName);
             stage.SetActive(false);
             stage.transform.SetParent(transform, false);
-            stage.AddComponent<Stage>().sceneDef = scene;
+            stage.AddComponent<Stage>();
             stage.SetActive(true);
         }
 
@@ -449,8 +446,6 @@ namespace RoR2
         public static Stage instance { get; private set; }
 
         public static event Action<Stage> onStageStartGlobal;
-
-        public SceneDef sceneDef;
 
         private void Awake()
         {
@@ -490,9 +485,9 @@ namespace RoR2
         }
     }
 
+    // What a console command was given; the pause command takes nothing.
     public struct ConCommandArgs
     {
-        public List<string> userArgs;
     }
 
     public static class PauseManager
@@ -571,21 +566,19 @@ namespace RoR2.ContentManagement
     // An asset given directly, or loaded by its address from what the host registered.
     public class AssetOrDirectReference<T> where T : UnityEngine.Object
     {
-        public T Result { get; private set; }
-
         public static AssetOrDirectReference<T> GetNewInstance(AssetReferenceT<T> address, bool loadOnStart, T directRef,
             Action<T> onValidReferenceDiscovered, Action<T> onValidReferenceLost)
         {
-            AssetOrDirectReference<T> reference = new AssetOrDirectReference<T> { Result = directRef };
-            if (!reference.Result && address != null && Addressables.assets.TryGetValue(address.AssetGUID, out UnityEngine.Object asset))
+            T result = directRef;
+            if (!result && address != null && Addressables.assets.TryGetValue(address.AssetGUID, out UnityEngine.Object asset))
             {
-                reference.Result = asset as T;
+                result = asset as T;
             }
-            if (loadOnStart && reference.Result)
+            if (loadOnStart && result)
             {
-                onValidReferenceDiscovered?.Invoke(reference.Result);
+                onValidReferenceDiscovered?.Invoke(result);
             }
-            return reference;
+            return new AssetOrDirectReference<T>();
         }
     }
 }

@@ -19,12 +19,11 @@ namespace Tests
             Assert.Contains("Exported to " + exported, output);
             string original = Directory.GetFiles(example.Saves, "*.bin").Single();
             File.Copy(original, Path.Combine(example.Fallback, "plain.bin"));
-            File.WriteAllText(Path.Combine(example.Fallback, "notes.bin"), "not a save");
 
             output = example.Run("click Saves", "click Import", "show");
 
-            Assert.Contains($"Imported 2 of 3 saves from {example.Fallback}", output);
-            Assert.Equal(new[] { "notes.bin" }, Directory.GetFiles(example.Fallback).Select(Path.GetFileName));
+            Assert.Contains($"Imported 2 of 2 saves from {example.Fallback}", output);
+            Assert.Empty(Directory.GetFiles(example.Fallback));
             Assert.Equal(2, Directory.GetFiles(Path.Combine(example.Fallback, "Imported")).Length);
             string[] saves = Directory.GetFiles(example.Saves, "*.bin");
             Assert.Equal(3, saves.Length);

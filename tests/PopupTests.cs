@@ -38,17 +38,16 @@ namespace Tests
         public void TheListHasItsGroupsWithCountsThatCollapseAndItsSortOrders()
         {
             using Example example = new Example();
-            string output = example.Run(Commands("click Saves", "click Folder", "click Name of a new folder", "type Keepers", "click Close",
-                "show", "click Saves   2", "show", "click Saves   2", "click Sort", "show", "click Sort", "show", "click Sort", "show"));
+            string output = example.Run("run", "stage", "stage", "stage", "lobby", "run", "stage", "lobby", "run", "stage", "stage", "lobby",
+                "click Saves", "click Folder", "click Name of a new folder", "type Keepers", "click Close",
+                "show", "click Saves   3", "show", "click Saves   3", "click Sort", "show", "click Sort", "show", "click Sort", "show");
 
             string[] shows = output.Split("> show").Skip(1).ToArray();
-            Assert.Contains("[▼  ★ Favorites   0]\n[▼  Keepers   0]\n[▼  Saves   2]\n[Abandoned Aqueduct   Stage 2", shows[0]);
-            Assert.Contains("[►  Saves   2]\nAbandoned Aqueduct", shows[1]);
-            Assert.Contains("[Sort: oldest]", shows[2]);
-            Assert.Contains("[▼  Saves   2]\n[Rallypoint Delta   Stage 3", shows[2]);
-            Assert.Contains("[Sort: stage]", shows[3]);
-            Assert.Contains("[▼  Saves   2]\n[Rallypoint Delta   Stage 3", shows[3]);
-            Assert.Contains("[Sort: run time]", shows[4]);
+            Assert.Contains("[▼  ★ Favorites   0]\n[▼  Keepers   0]\n[▼  Saves   3]\n[Rallypoint Delta   Stage 3", shows[0]);
+            Assert.Contains("[►  Saves   3]\nRallypoint Delta", shows[1]);
+            string[] orders = shows.Skip(2).Select(show => System.Text.RegularExpressions.Regex.Match(show, @"\[Sort: ([a-z ]+)\]").Groups[1].Value
+                + ": " + string.Join(", ", System.Text.RegularExpressions.Regex.Matches(show, @"^\[.*?Stage (\d)", System.Text.RegularExpressions.RegexOptions.Multiline).Select(m => m.Groups[1].Value))).ToArray();
+            Assert.Equal(new[] { "oldest: 4, 2, 3", "stage: 4, 3, 2", "run time: 4, 3, 2" }, orders);
         }
 
         [Fact]
@@ -58,6 +57,7 @@ namespace Tests
             string output = example.Run("run", "stage", "lobby", "mode InfiniteTowerRun", "click Saves", "click Abandoned", "show");
 
             Assert.Contains("] [greyed] <texRainstormIcon>", output);
+            Assert.Contains("(!) Does not fit this lobby", output);
             Assert.Contains("[Select] [greyed]", output);
         }
 
@@ -113,13 +113,25 @@ namespace Tests
         public void ADuplicateIsANewRunAndDeletingAsksFirst()
         {
             using Example example = new Example();
-            string output = example.Run("run", "stage", "lobby", "click Saves", "click Duplicate", "show", "click Delete", "show", "click Really delete?", "show");
+            example.Run("run", "stage", "lobby", "click Saves", "click Duplicate");
+            Assert.Equal(2, example.InfoFiles().Select(file => SaveInfo.FromJson(File.ReadAllText(file)).RunId).Distinct().Count());
+
+            string output = example.Run("click Saves", "click Delete", "show", "click Really delete?", "show");
 
             string[] shows = output.Split("> show").Skip(1).ToArray();
-            Assert.Contains("[▼  Saves   2]", shows[0]);
-            Assert.Contains("[Really delete?]", shows[1]);
-            Assert.Contains("[▼  Saves   1]", shows[2]);
+            Assert.Contains("[Really delete?]", shows[0]);
+            Assert.Contains("[▼  Saves   1]", shows[1]);
             Assert.Single(Directory.GetFiles(example.Saves, "*.bin"));
+        }
+
+        [Fact]
+        public void TheDetailsScrollNoFurtherThanTheirEnd()
+        {
+            using Example example = new Example();
+            string output = example.Run(new[] { "run", "stage", "lobby", "gamepad", "press 19" }.Concat(Enumerable.Repeat("press 30", 20)).Concat(new[] { "press 29", "show" }).ToArray());
+
+            Assert.Contains("Kills 20", Example.LastShow(output));
+            Assert.DoesNotContain("Mira's things", Example.LastShow(output));
         }
 
         [Fact]

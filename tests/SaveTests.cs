@@ -49,12 +49,13 @@ namespace Tests
         {
             using Example example = new Example();
             string output = example.Run("set \"Max saves\" 1", "run", "stage", "lobby", "click Saves", "click Favorite", "click Close",
-                "run", "stage", "stage", "lobby", "click Saves", "show", "click Close", "run", "stage", "stage", "stage", "lobby", "click Saves", "show");
+                "run", "stage", "stage", "lobby", "click Saves", "show", "click Close", "run", "stage", "stage", "stage", "lobby", "click Saves", "show",
+                "click Close", "set \"Max saves\" 0", "run", "stage", "lobby");
 
             string[] shows = output.Split("> show").Skip(1).ToArray();
             Assert.Equal(new[] { "Stage 3", "Stage 2" }, Stages(shows[0].Split("Saves   ")[1]));
             Assert.Equal(new[] { "Stage 4", "Stage 2" }, Stages(shows[1].Split("Saves   ")[1]));
-            Assert.Equal(2, Directory.GetFiles(example.Saves, "*.bin").Length);
+            Assert.Equal(3, Directory.GetFiles(example.Saves, "*.bin").Length);
         }
 
         [Fact]
@@ -86,13 +87,26 @@ namespace Tests
         {
             using Example example = new Example();
             string output = example.Run("run", "stage", "stage", "lobby", "run", "stage", "lobby", "click Saves",
-                "click Rallypoint", "click Select", "load", "show", "stage", "lobby", "run", "lobby", "click Saves", "show");
+                "click Rallypoint", "click Select", "load", "show", "stage", "lobby", "click Saves", "show");
 
             Assert.Contains("Run: stage 3, Rallypoint Delta, 10 min, level 4\n  Mira (Commando): $75, items: Paul's Goat Hoof x1, Tougher Times x1", output);
             string list = Example.LastShow(output);
             Assert.Equal(2, Directory.GetFiles(example.Saves, "*.bin").Length);
             Assert.Contains("[Abyssal Depths   Stage 4   15:00   will load", list);
             Assert.Contains("[Abandoned Aqueduct   Stage 2   05:00 |", list);
+        }
+
+        [Fact]
+        public void ADoubleClickPicksASaveUntilARunStarts()
+        {
+            using Example example = new Example();
+            string output = example.Run("run", "stage", "stage", "lobby", "run", "stage", "lobby", "click Saves",
+                "click Rallypoint", "click Rallypoint", "show", "tooltip", "run", "lobby", "tooltip");
+
+            string[] tooltips = output.Split("> tooltip").Skip(1).ToArray();
+            Assert.DoesNotContain("[Sort: newest]", Example.LastShow(output));
+            Assert.Contains("Stage: 3 (Rallypoint Delta)", tooltips[0]);
+            Assert.Contains("Stage: 2 (Abandoned Aqueduct)", tooltips[1]);
         }
 
         [Fact]

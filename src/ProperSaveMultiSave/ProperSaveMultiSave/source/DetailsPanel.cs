@@ -148,7 +148,7 @@ namespace ProperSaveMultiSave
                 if (contents.Artifacts.Count > 0)
                 {
                     AddText(Label("Artifacts"), TEXT_SIZE);
-                    AddIcons(contents.Artifacts.Select(artifact => ((Action<Image>)(image => Icons.SetArtifact(image, artifact)), (string)null)).ToList());
+                    AddIcons(contents.Artifacts, Icons.SetArtifact);
                 }
             }
 
@@ -187,11 +187,11 @@ namespace ProperSaveMultiSave
 
             AddText($"{Label("Money")}${Format.Short(player.Money)}   {Label("Void coins")}{player.VoidCoins}   {Label("Lunar coins")}{player.LunarCoins}", TEXT_SIZE);
             AddText($"{Label("Items")}{player.ItemCount}", TEXT_SIZE);
-            AddIcons(player.Items.Select(entry => ((Action<Image>)(image => Icons.SetItem(image, entry.item)), "x" + entry.count)).ToList());
+            AddIcons(player.Items, (image, entry) => Icons.SetItem(image, entry.item), entry => "x" + entry.count);
             if (player.Equipment.Count > 0)
             {
                 AddText(Label("Equipment"), TEXT_SIZE);
-                AddIcons(player.Equipment.Select(equipment => ((Action<Image>)(image => Icons.SetEquipment(image, equipment)), (string)null)).ToList());
+                AddIcons(player.Equipment, Icons.SetEquipment);
             }
             AddText($"{Label("Kills")}{Format.Short(player.Kills)}   {Label("Elite kills")}{Format.Short(player.EliteKills)}   {Label("Purchases")}{Format.Short(player.Purchases)}\n"
                 + $"{Label("Damage dealt")}{Format.Short(player.DamageDealt)}   {Label("Damage taken")}{Format.Short(player.DamageTaken)}   {Label("Gold collected")}${Format.Short(player.GoldCollected)}", TEXT_SIZE);
@@ -218,14 +218,14 @@ namespace ProperSaveMultiSave
             Place(label.rectTransform, lines * size * LINE_HEIGHT + 4f);
         }
 
-        // Adds rows of icons, each with its count beside it when it has one.
-        private void AddIcons(List<(Action<Image> set, string count)> icons)
+        // Adds rows of icons of things, each with its count beside it when they have one.
+        private void AddIcons<T>(List<T> things, Action<Image, T> setIcon, Func<T, string> count = null)
         {
-            for (int start = 0; start < icons.Count; start += ICONS_PER_ROW)
+            for (int start = 0; start < things.Count; start += ICONS_PER_ROW)
             {
                 RectTransform row = new GameObject("Icons", typeof(RectTransform)).GetComponent<RectTransform>();
                 Place(row, ICON_SIZE + 6f);
-                int end = Math.Min(start + ICONS_PER_ROW, icons.Count);
+                int end = Math.Min(start + ICONS_PER_ROW, things.Count);
                 for (int i = start; i < end; i++)
                 {
                     float x = PADDING + (i - start) * ICON_STEP;
@@ -233,12 +233,12 @@ namespace ProperSaveMultiSave
                     Corner(image.rectTransform, row, x, ICON_SIZE);
                     image.preserveAspect = true;
                     image.raycastTarget = false;
-                    icons[i].set(image);
+                    setIcon(image, things[i]);
 
-                    if (icons[i].count != null)
+                    if (count != null)
                     {
-                        TextMeshProUGUI count = NewText("Count", icons[i].count, COUNT_SIZE);
-                        Corner(count.rectTransform, row, x + ICON_SIZE + 2f, ICON_STEP - ICON_SIZE - 2f);
+                        TextMeshProUGUI label = NewText("Count", count(things[i]), COUNT_SIZE);
+                        Corner(label.rectTransform, row, x + ICON_SIZE + 2f, ICON_STEP - ICON_SIZE - 2f);
                     }
                 }
             }

@@ -12,7 +12,8 @@ namespace ProperSaveMultiSave
         // The longest path the dialogs give (MAX_PATH).
         private const int MAX_PATH = 260;
 
-        // OFN_ flags: ask before overwriting, the folder and file must exist, keep the game's working folder.
+        // OFN_ flags: ask before overwriting, keep the game's working folder, the folder and file must exist, and
+        // the dialog of today's Windows rather than the old one.
         private const int OFN_OVERWRITEPROMPT = 0x2;
         private const int OFN_NOCHANGEDIR = 0x8;
         private const int OFN_PATHMUSTEXIST = 0x800;
@@ -99,10 +100,10 @@ namespace ProperSaveMultiSave
             public int flagsEx;
         }
 
-        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode)]
         private static extern bool GetSaveFileName([In, Out] OpenFileName dialog);
 
-        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode)]
         private static extern bool GetOpenFileName([In, Out] OpenFileName dialog);
 
         [DllImport("comdlg32.dll")]
