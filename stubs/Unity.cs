@@ -67,7 +67,7 @@ namespace UnityEngine
         // A deep copy of a GameObject (its components with their field values, and its children) under a parent.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject source = original is Component c ? c.gameObject : original as GameObject;
+            GameObject source = original as GameObject;
             Dictionary<Object, Object> copies = new Dictionary<Object, Object>();
             GameObject copy = GameObject.Clone(source, copies);
             foreach (KeyValuePair<Object, Object> pair in copies.ToList())
@@ -79,7 +79,7 @@ namespace UnityEngine
             }
             copy.name = source.name + "(Clone)";
             copy.transform.SetParent(parent, false);
-            return original is Component ? (T)copies[original] : copy as T;
+            return copy as T;
         }
 
         private static void CopyFields(Component from, Component to, Dictionary<Object, Object> copies)
@@ -136,10 +136,6 @@ namespace UnityEngine
         private bool active = true;
 
         public Transform transform { get; private set; }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] components)
         {
