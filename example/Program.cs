@@ -192,7 +192,7 @@ namespace Example
                     Options();
                     break;
                 case "set":
-                    BaseOption option = ModSettingsManager.Options.FirstOrDefault(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase));
+                    BaseOption option = words.Count > 2 ? ModSettingsManager.Options.FirstOrDefault(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase)) : null;
                     if (Needs(option != null && words.Count > 2, "set \"SETTING\" VALUE, the settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => $"\"{o.Name}\""))))
                     {
                         try
