@@ -193,7 +193,7 @@ namespace Example
                     break;
                 case "set":
                     BaseOption option = words.Count > 2 ? ModSettingsManager.Options.FirstOrDefault(o => o.Name.Equals(words[1], StringComparison.OrdinalIgnoreCase)) : null;
-                    if (Needs(option != null && words.Count > 2, "set \"SETTING\" VALUE, the settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => $"\"{o.Name}\""))))
+                    if (Needs(option != null, "set \"SETTING\" VALUE, the settings are " + string.Join(", ", ModSettingsManager.Options.Select(o => $"\"{o.Name}\""))))
                     {
                         try
                         {
