@@ -49,15 +49,15 @@ namespace ProperSaveMultiSave
         public static bool Init()
         {
             var lookup = typeof(SaveFileMetadata).GetMethod("GetCurrentLobbySaveMetadata", ANY_STATIC);
-            var saving = typeof(Saving).GetMethod("SaveGame", ANY_STATIC);
+            var saveGame = typeof(Saving).GetMethod("SaveGame", ANY_STATIC);
             var gameOver = typeof(Saving).GetMethod("RunOnServerGameOver", ANY_STATIC);
-            if (lookup == null || saving == null || gameOver == null)
+            if (lookup == null || saveGame == null || gameOver == null)
             {
                 return false;
             }
 
             getSaveHook = new Hook(lookup, new Func<Func<NetworkUser, SaveFileMetadata>, NetworkUser, SaveFileMetadata>(GetCurrentLobbySaveMetadata));
-            saveGameHook = new Hook(saving, new Action<Action>(SaveGame));
+            saveGameHook = new Hook(saveGame, new Action<Action>(SaveGame));
             gameOverHook = new Hook(gameOver, new Action<Action<Run, GameEndingDef>, Run, GameEndingDef>(RunOnServerGameOver));
 
             // the description of every save on ProperSave's Load tooltip
