@@ -16,7 +16,7 @@ namespace ProperSaveMultiSave
         private static readonly Dictionary<string, string> resolved = new Dictionary<string, string>();
 
         // A player whose name isn't one of the placeholders.
-        public static bool IsKnown(string name) => !string.IsNullOrWhiteSpace(name) && !System.Linq.Enumerable.Contains(UNKNOWN, name.Trim());
+        public static bool IsKnown(string name) => !string.IsNullOrWhiteSpace(name) && !UNKNOWN.Contains(name.Trim());
 
         // The name of a player of that save: the name the save kept for their id, the name someone in
         // the game has, or which player of the save they are.
