@@ -267,7 +267,7 @@ namespace ProperSaveMultiSave
             label.richText = true;
             label.raycastTarget = false;
             label.enableWordWrapping = false;
-            label.alignment = (TextAlignmentOptions)513;  // Left, in the middle.
+            label.alignment = TextAlignmentOptions.Left;
             label.text = text;
             return label;
         }
