@@ -13,7 +13,7 @@ namespace Tests
 {
     public class StartTests
     {
-        // Job 1: started as BepInEx starts it, the plugin binds its settings, hooks ProperSave and fills its page.
+        // Started as BepInEx starts it, the plugin binds its settings, hooks ProperSave and fills its page.
         [Fact]
         public void AwakeBindsTheSettingsHooksProperSaveAndAddsTheOptions()
         {
